@@ -265,14 +265,14 @@ namespace VistaReg {
         }
 
         /// <summary>
-        /// Writes the token id, not a password, with FillSelo. It does nothing when OTP is off, the
+        /// Writes the token id, not a password, with FILL_TYPE_OTP. It does nothing when OTP is off, the
         /// index is out of range or no OTP field was detected, so the field keeps its last content.
         /// </summary>
         private void RefreshOtpPwdField()
         {
             if (IsOtpUsed && OtpSelected >= 0 && OtpTokens.Count > OtpSelected && _context.DetectedOtpField != null)
             {
-                _context.DetectedOtpField.mFillType = PasswordBankClr.FillType.FillSelo;
+                _context.DetectedOtpField.mFillType = PasswordBankClr.FillType.FILL_TYPE_OTP;
                 _context.DetectedOtpField.mFieldText = OtpTokens[OtpSelected].OtpToken.Id.ToString();
             }
         }

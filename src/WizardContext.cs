@@ -310,7 +310,7 @@ namespace VistaReg
 		{
 			PasswordsData list = new PasswordsData();
 			foreach (QlClr.GenPwd.GeneratedPassword gp in passwords)
-				list.Add(new SpgSelector.PasswordInfo(gp));
+				list.Add(new ControlCenter.SpgSelector.PasswordInfo(gp));
 			return list;
 		}
 		static string GetDomainFromUrl(string url, int level)
@@ -350,14 +350,15 @@ namespace VistaReg
 		{
 			TokenInfoData list = new TokenInfoData();
 			foreach (QlClr.Otp.Token t in tokens)
-				list.Add(new OtpSelector.TokenInfo(t));
+				list.Add(new ControlCenter.OtpSelector.TokenInfo(t));
 			return list;
 		}
 
 		public void CancelDlg()
 		{
 			// _dlgWindow is cleared after the first Cancel or Finish, so later calls do nothing.
-			if (this._dlgWindow == null)
+			// Without a registration (an id the bank does not hold) there is nothing to delete.
+			if (this._dlgWindow == null || _registration == null)
 				return;
 
 			// delete this registration
@@ -445,8 +446,8 @@ namespace VistaReg
 			// store the value of _page1.IsFinishEnabled
 			Microsoft.Win32.RegistryKey root = Microsoft.Win32.Registry.CurrentUser;
 			// Page1's IsFinishEnabled is saved as DWORD 1 or 0 under the current user's settings
-			// key, which is opened writable.
-			Microsoft.Win32.RegistryKey settings = root.OpenSubKey(@"Software\Protector Suite QL\1.0\settings", true);
+			// key, which is created where it is missing and opened writable.
+			Microsoft.Win32.RegistryKey settings = root.CreateSubKey(@"Software\Protector Suite QL\1.0\settings");
 			settings.SetValue(
 				"PbwizStatus",
 				_page1.IsFinishEnabled ? 1 : 0,

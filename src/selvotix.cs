@@ -1,6 +1,9 @@
 #pragma warning disable 1591
 
 namespace VistaReg {
+    // The registration types are the password bank's.
+    using PrinoTixClr = PasswordBankClr;
+
     public static class Win32 {
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
         public static extern bool GetCursorPos(out VistaReg.Win32.POINT pt);
@@ -30,21 +33,7 @@ namespace VistaReg {
         }
     }
     
-    public class Page4 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
-        
-        internal VistaReg.Page4 WizardPage4;
-        
-        internal System.Windows.Controls.Border mainBorder;
-        
-        internal VistaReg.WizardButtons wizardBtns;
-        
-        internal System.Windows.Controls.CheckBox page_submission_pb_submits;
-        
-        internal System.Windows.Controls.Expander expander;
-        
-        internal System.Windows.Controls.RadioButton radioSelect;
-        
-        internal System.Windows.Controls.Image DragSource;
+    public partial class Page4 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         
         WizardContext _context;
         System.Windows.Controls.Image _cursor;
@@ -67,8 +56,6 @@ namespace VistaReg {
         private System.Windows.FrameworkElement _dragScope;
         private bool _isDragging;
         private System.Windows.Window _dragdropWindow;
-
-        private bool _contentLoaded;
 
         private enum CursorPosType {
             In = 0,
@@ -388,87 +375,9 @@ namespace VistaReg {
                 _dragdropWindow.Top = position.Y - origin.Y;
             }
         }
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/selvotix;component/page4.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\page4.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.WizardPage4 = ((VistaReg.Page4)(target));
-            
-            #line 7 "..\..\..\page4.xaml"
-            this.WizardPage4.IsVisibleChanged += new System.Windows.DependencyPropertyChangedEventHandler(this.OnIsVisibleChanged);
-            
-            #line default
-            #line hidden
-            return;
-            case 2:
-            this.mainBorder = ((System.Windows.Controls.Border)(target));
-            return;
-            case 3:
-            this.wizardBtns = ((VistaReg.WizardButtons)(target));
-            return;
-            case 4:
-            this.page_submission_pb_submits = ((System.Windows.Controls.CheckBox)(target));
-            return;
-            case 5:
-            this.expander = ((System.Windows.Controls.Expander)(target));
-            return;
-            case 6:
-            this.radioSelect = ((System.Windows.Controls.RadioButton)(target));
-            return;
-            case 7:
-            this.DragSource = ((System.Windows.Controls.Image)(target));
-            
-            #line 20 "..\..\..\page4.xaml"
-            this.DragSource.PreviewMouseMove += new System.Windows.Input.MouseEventHandler(this.OnMouseMove);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this._contentLoaded = true;
-        }
     }
     
-    public class Page5 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
-        
-        internal VistaReg.Page5 WizardPage5;
-        
-        internal System.Windows.Controls.Border mainBorder;
-        
-        internal VistaReg.WizardButtons wizardBtns;
-        
-        internal System.Windows.Controls.RadioButton page_test_radio_working;
-        
-        internal System.Windows.Controls.RadioButton page_test_radio_notworking;
+    public partial class Page5 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         
         WizardContext _context;
         bool _testInProgress;
@@ -476,8 +385,6 @@ namespace VistaReg {
         bool _testFailed;
         bool _shouldClearFields;
         uint _lastTestResult;
-
-        private bool _contentLoaded;
 
         public static readonly System.Windows.Input.ICommand TestCmd = new System.Windows.Input.RoutedCommand("Test", typeof(Page5));
         public static readonly System.Windows.Input.ICommand TestNewCmd = new System.Windows.Input.RoutedCommand("TestNew", typeof(Page5));
@@ -599,56 +506,6 @@ namespace VistaReg {
             } catch (System.Exception) {
             }
             IsRegistrationTestInProgress = false;
-        }
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/selvotix;component/page5.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\page5.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.WizardPage5 = ((VistaReg.Page5)(target));
-            return;
-            case 2:
-            this.mainBorder = ((System.Windows.Controls.Border)(target));
-            return;
-            case 3:
-            this.wizardBtns = ((VistaReg.WizardButtons)(target));
-            return;
-            case 4:
-            this.page_test_radio_working = ((System.Windows.Controls.RadioButton)(target));
-            return;
-            case 5:
-            this.page_test_radio_notworking = ((System.Windows.Controls.RadioButton)(target));
-            return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
