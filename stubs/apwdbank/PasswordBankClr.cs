@@ -141,9 +141,8 @@ namespace PasswordBankClr
 		static Registration FindRegistration(RegistrationFolder folder, string id)
 		{
 			Registration found = folder.mRegistrations.Find(reg => reg.mGuid == id);
-			foreach (RegistrationFolder subfolder in folder.mSubfolders)
-				if (found == null)
-					found = FindRegistration(subfolder, id);
+			for (int i = 0; found == null && i < folder.mSubfolders.Count; i++)
+				found = FindRegistration(folder.mSubfolders[i], id);
 			return found;
 		}
 
