@@ -84,33 +84,25 @@ namespace ControlCenter
 	}
 
 	/// <summary>
-	/// The data the suite's pages share: the assemblies they come from and the identified user.
+	/// The data the suite's pages share. The pages of the control center are not hosted here, so
+	/// their sources are taken and not kept; only the identified user is.
 	/// </summary>
 	public class DataSource
 	{
 		public class PageSource
 		{
 			public PageSource(Assembly assembly, List<string> ignore)
-				: this(assembly.GetName().Name, ignore)
 			{
 			}
 			public PageSource(string assemblyName, List<string> ignore)
 			{
-				_assemblyName = assemblyName;
-				_ignore = ignore;
 			}
-			readonly string _assemblyName;
-			readonly List<string> _ignore;
 		}
 
 		public DataSource(string name, List<PageSource> pages)
 		{
-			_name = name;
-			_pages = pages;
 		}
 
-		readonly string _name;
-		readonly List<PageSource> _pages;
 		public QlClr.User IdentifiedUser { get; set; }
 
 		/// <summary>
