@@ -376,7 +376,8 @@ namespace VistaReg {
         private void OnRadioOtpChanged(object sender, RoutedEventArgs e)
         {
             // Reapplying the previous index runs both refreshes. They run again below, after
-            // IsOtpUsed has been notified. When OTP is off, only the field text is restored.
+            // IsOtpUsed has been notified. When OTP is off, both fields get back what was typed,
+            // and the OTP field fills as a plain string again.
             if (radioOtp.IsChecked == true)
             {
                 OtpSelected = _oldOtpSelected;
@@ -384,9 +385,14 @@ namespace VistaReg {
             else
             {
                 _context.DetectedOtpField.mFieldText = FilledValueInOtpField;
+                _context.DetectedOtpField.mFillType = PasswordBankClr.FillType.FillString;
+                if (_context.DetectedOtpNameField != null)
+                    _context.DetectedOtpNameField.mFieldText = FilledValueInOtpUserIdField;
             }
 
             OnPropertyChanged("IsOtpUsed");
+            OnPropertyChanged("IsOtpUserIdContained");
+            OnPropertyChanged("OtpUserId");
             RefreshOtpPwdField();
             RefreshOtpNameField();
         }

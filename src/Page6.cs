@@ -31,14 +31,13 @@ namespace VistaReg
 			_folderIcon = new BitmapImage(new Uri(Skin.GetSkinPath() + "/folder.png"));
 
 			// the existing folders are the subfolders of the root; the first one is preselected
-			List<string> folderNames = new List<string>();
+			_folderNames = new List<string>();
 			foreach (RegistrationFolder folder in _context._pbclr.GetRootFolder().mSubfolders)
-				folderNames.Add(folder.mName);
-			_selectedFolderName = folderNames.Count > 0 ? folderNames[0] : "";
+				_folderNames.Add(folder.mName);
+			_selectedFolderName = _folderNames.Count > 0 ? _folderNames[0] : "";
 
 			InitializeComponent();
 
-			cmbFolders.ItemsSource = folderNames;
 			wizardBtns.IsFinishButtonVisible = false;
 		}
 
@@ -56,6 +55,14 @@ namespace VistaReg
 		{
 			get { return _folderSelection; }
 			set { _folderSelection = value; }
+		}
+
+		/// <summary>
+		/// Bound ahead of SelectedItem, so the preselected folder is found among the items.
+		/// </summary>
+		public List<string> FolderNames
+		{
+			get { return _folderNames; }
 		}
 
 		public string SelectedFolderName
@@ -122,6 +129,7 @@ namespace VistaReg
 		WizardContext _context;
 		string _registrationName;
 		FolderSelectionType _folderSelection;
+		List<string> _folderNames;
 		string _selectedFolderName;
 		string _newFolderName;
 		BitmapSource _folderIcon;
