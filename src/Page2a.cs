@@ -112,8 +112,8 @@ namespace VistaReg {
             {
                 return _spgSelected;
             }
-            // The previous index is kept so OnRadioSpgChanged can reapply it when the SPG radio is
-            // checked again. An index outside SpgPasswords (for example -1) updates the property
+            // OnRadioSpgChanged reapplies the current index when the SPG radio is checked again.
+            // An index outside SpgPasswords (for example -1) updates the property
             // but leaves the field text unchanged.
             set
             {
@@ -278,12 +278,12 @@ namespace VistaReg {
         }
 
         /// <summary>
-        /// Changes the name field only for an HOTP token. It uses the token's user id when
-        /// IsOtpUserIdUsed is set, otherwise the value originally found on the page.
+        /// Changes the name field only for an HOTP token, or when OTP is off. It uses the token's
+        /// user id when IsOtpUserIdUsed is set, otherwise the value originally found on the page.
         /// </summary>
         private void RefreshOtpNameField()
         {
-            if (_context.DetectedOtpNameField != null && IsOtpUserIdContained )
+            if (_context.DetectedOtpNameField != null && (IsOtpUserIdContained || !IsOtpUsed))
             {
                 _context.DetectedOtpNameField.mFillType = PasswordBankClr.FillType.FillString;
                 _context.DetectedOtpNameField.mFieldText = IsOtpUsed && IsOtpUserIdUsed ? OtpUserId : FilledValueInOtpUserIdField;
@@ -357,14 +357,14 @@ namespace VistaReg {
 
         /// <summary>
         /// Checked fires only on the radio becoming checked, so the else branch runs when
-        /// radioNoSpg is chosen. It puts back the original password. Reapplying the previous index
+        /// radioNoSpg is chosen. It puts back the original password. Reapplying the current index
         /// writes its generated password again.
         /// </summary>
         private void OnRadioSpgChanged(object sender, RoutedEventArgs e)
         {
             if (radioSpg.IsChecked == true)
             {
-                SpgSelected = _oldSpgSelected;
+                SpgSelected = _spgSelected;
             }
             else {
                 _context.DetectedSpgField.mFieldText = FilledPassword;
@@ -375,19 +375,17 @@ namespace VistaReg {
 
         private void OnRadioOtpChanged(object sender, RoutedEventArgs e)
         {
-            // Reapplying the previous index runs both refreshes. They run again below, after
+            // Reapplying the current index runs both refreshes. They run again below, after
             // IsOtpUsed has been notified. When OTP is off, both fields get back what was typed,
             // and the OTP field fills as a plain string again.
             if (radioOtp.IsChecked == true)
             {
-                OtpSelected = _oldOtpSelected;
+                OtpSelected = _otpSelected;
             }
             else
             {
                 _context.DetectedOtpField.mFieldText = FilledValueInOtpField;
                 _context.DetectedOtpField.mFillType = PasswordBankClr.FillType.FillString;
-                if (_context.DetectedOtpNameField != null)
-                    _context.DetectedOtpNameField.mFieldText = FilledValueInOtpUserIdField;
             }
 
             OnPropertyChanged("IsOtpUsed");
