@@ -47,6 +47,8 @@ namespace VistaReg {
                RegistryKey RegKey = Registry.CurrentUser;
                RegistryKey SettingKey = RegKey.OpenSubKey("Software\\Protector Suite QL\\1.0\\settings");
                object Status = SettingKey != null ? SettingKey.GetValue("PbwizStatus", 0) : null;
+               if (SettingKey != null)
+                   SettingKey.Close();
                if (Status != null && Status.GetType() == typeof(System.Int32))
                {
                    bRememberStatus = ((int)Status) != 0;

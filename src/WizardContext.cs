@@ -452,6 +452,7 @@ namespace VistaReg
 				"PbwizStatus",
 				_page1.IsFinishEnabled ? 1 : 0,
 				Microsoft.Win32.RegistryValueKind.DWord);
+			settings.Close();
 
 			this._dlgWindow.Close();
 			this._dlgWindow.Shutdown();

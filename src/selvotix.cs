@@ -271,12 +271,15 @@ namespace VistaReg {
         }
 
         private void RefreshDetailsWorker(object sender, System.ComponentModel.DoWorkEventArgs e) {
-            _details = _context._pbclr.GetFieldDetails(_wnd, _containerId, PrinoTixClr.DetailFlags.FLAG_BUTTON | PrinoTixClr.DetailFlags.FLAG_IMAGE);
+            // The list is filled here and only then handed to the UI thread, which enumerates it.
+            System.Collections.ArrayList details = _context._pbclr.GetFieldDetails(_wnd, _containerId, PrinoTixClr.DetailFlags.FLAG_BUTTON | PrinoTixClr.DetailFlags.FLAG_IMAGE);
             if (_context._registration is PrinoTixClr.DlgRegistration) {
-                _entireDlgField = (PrinoTixClr.WinDetails)_details[0];
+                _entireDlgField = (PrinoTixClr.WinDetails)details[0];
+                details.RemoveAt(0);
+                _details = details;
                 _formBorder = _entireDlgField.mRect;
-                _details.RemoveAt(0);
             } else {
+                _details = details;
                 System.Collections.ArrayList forms = _context._pbclr.GetFormDetails(_wnd);
                 foreach (PrinoTixClr.WinDetails form in forms) {
                     if (form.mId == _containerId) {
@@ -504,6 +507,7 @@ namespace VistaReg {
                     IsRegistrationTestDone = true;
                 }
             } catch (System.Exception) {
+                IsRegistrationTestFailed = true;
             }
             IsRegistrationTestInProgress = false;
         }
