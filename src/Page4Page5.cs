@@ -1,9 +1,6 @@
 #pragma warning disable 1591
 
 namespace VistaReg {
-    // The registration types are the password bank's.
-    using PrinoTixClr = PasswordBankClr;
-
     public static class Win32 {
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
         public static extern bool GetCursorPos(out VistaReg.Win32.POINT pt);
@@ -51,7 +48,7 @@ namespace VistaReg {
         System.Drawing.Rectangle _formBorder;
         System.ComponentModel.BackgroundWorker _bw;
         private bool _manualSelectionRequired;
-        private PrinoTixClr.WinDetails _entireDlgField;
+        private PasswordBankClr.WinDetails _entireDlgField;
         private System.Collections.ArrayList _details;
         private System.Windows.FrameworkElement _dragScope;
         private bool _isDragging;
@@ -87,15 +84,15 @@ namespace VistaReg {
 
         public bool IsAutoSubmit {
             get {
-                return _context._registration.mAutoSubmit != PrinoTixClr.AutoSubmitType.None;
+                return _context._registration.mAutoSubmit != PasswordBankClr.AutoSubmitType.None;
             }
             set {
-                PrinoTixClr.Registration registration = _context._registration;
-                PrinoTixClr.AutoSubmitType submitType;
+                PasswordBankClr.Registration registration = _context._registration;
+                PasswordBankClr.AutoSubmitType submitType;
                 if (!value) {
-                    submitType = PrinoTixClr.AutoSubmitType.None;
+                    submitType = PasswordBankClr.AutoSubmitType.None;
                 } else {
-                    submitType = radioSelect.IsChecked == true ? PrinoTixClr.AutoSubmitType.Manual : PrinoTixClr.AutoSubmitType.Automatic;
+                    submitType = radioSelect.IsChecked == true ? PasswordBankClr.AutoSubmitType.Manual : PasswordBankClr.AutoSubmitType.Automatic;
                 }
                 registration.mAutoSubmit = submitType;
                 OnPropertyChanged("IsAutoSubmit");
@@ -175,15 +172,15 @@ namespace VistaReg {
                     return false;
                 }
                 if (radioSelect.IsChecked == true) {
-                    _context._registration.mAutoSubmit = PrinoTixClr.AutoSubmitType.Manual;
+                    _context._registration.mAutoSubmit = PasswordBankClr.AutoSubmitType.Manual;
                     _context._registration.mSubmitElementId = SelectedButtonId;
                     _context._registration.mSubmitX = SelectedX;
                     _context._registration.mSubmitY = SelectedY;
                 } else {
-                    _context._registration.mAutoSubmit = PrinoTixClr.AutoSubmitType.Automatic;
+                    _context._registration.mAutoSubmit = PasswordBankClr.AutoSubmitType.Automatic;
                 }
             } else {
-                _context._registration.mAutoSubmit = PrinoTixClr.AutoSubmitType.None;
+                _context._registration.mAutoSubmit = PasswordBankClr.AutoSubmitType.None;
             }
             return true;
         }
@@ -207,7 +204,7 @@ namespace VistaReg {
         }
 
         private void StartDragWindow(System.Windows.Input.MouseEventArgs e) {
-            PrinoTixClr.WebRegistration webRegistration = _context._registration as PrinoTixClr.WebRegistration;
+            PasswordBankClr.WebRegistration webRegistration = _context._registration as PasswordBankClr.WebRegistration;
             if (webRegistration != null) {
                 _containerId = string.Format("{0}>{1}", webRegistration.mFrameNumber, webRegistration.mFormName);
             } else {
@@ -230,9 +227,9 @@ namespace VistaReg {
             bool selected = false;
             Win32.POINT cursorPos;
             if (Win32.GetCursorPos(out cursorPos)) {
-                PrinoTixClr.WinDetails field;
+                PasswordBankClr.WinDetails field;
                 CursorPosType posType = TestCursorPos(new System.Drawing.Point(cursorPos.X, cursorPos.Y), out field);
-                if (posType == CursorPosType.In && _context._registration is PrinoTixClr.DlgRegistration) {
+                if (posType == CursorPosType.In && _context._registration is PasswordBankClr.DlgRegistration) {
                     field = _entireDlgField;
                 }
                 if (posType == CursorPosType.Aimed || (field != null && field == _entireDlgField)) {
@@ -252,7 +249,7 @@ namespace VistaReg {
             DragSource.QueryContinueDrag -= queryHandler;
         }
 
-        private CursorPosType TestCursorPos(System.Drawing.Point p, out PrinoTixClr.WinDetails field) {
+        private CursorPosType TestCursorPos(System.Drawing.Point p, out PasswordBankClr.WinDetails field) {
             if (System.Environment.TickCount - _timer > 500 && !_bw.IsBusy) {
                 _bw.RunWorkerAsync();
             }
@@ -260,7 +257,7 @@ namespace VistaReg {
                 field = null;
                 return CursorPosType.Out;
             }
-            foreach (PrinoTixClr.WinDetails details in _details) {
+            foreach (PasswordBankClr.WinDetails details in _details) {
                 if (details.mRect.Contains(p)) {
                     field = details;
                     return CursorPosType.Aimed;
@@ -272,16 +269,16 @@ namespace VistaReg {
 
         private void RefreshDetailsWorker(object sender, System.ComponentModel.DoWorkEventArgs e) {
             // The list is filled here and only then handed to the UI thread, which enumerates it.
-            System.Collections.ArrayList details = _context._pbclr.GetFieldDetails(_wnd, _containerId, PrinoTixClr.DetailFlags.FLAG_BUTTON | PrinoTixClr.DetailFlags.FLAG_IMAGE);
-            if (_context._registration is PrinoTixClr.DlgRegistration) {
-                _entireDlgField = (PrinoTixClr.WinDetails)details[0];
+            System.Collections.ArrayList details = _context._pbclr.GetFieldDetails(_wnd, _containerId, PasswordBankClr.DetailFlags.FLAG_BUTTON | PasswordBankClr.DetailFlags.FLAG_IMAGE);
+            if (_context._registration is PasswordBankClr.DlgRegistration) {
+                _entireDlgField = (PasswordBankClr.WinDetails)details[0];
                 details.RemoveAt(0);
                 _details = details;
                 _formBorder = _entireDlgField.mRect;
             } else {
                 _details = details;
                 System.Collections.ArrayList forms = _context._pbclr.GetFormDetails(_wnd);
-                foreach (PrinoTixClr.WinDetails form in forms) {
+                foreach (PasswordBankClr.WinDetails form in forms) {
                     if (form.mId == _containerId) {
                         _formBorder = form.mRect;
                         break;
@@ -313,10 +310,10 @@ namespace VistaReg {
             if (!Win32.GetCursorPos(out cursorPos)) {
                 return;
             }
-            PrinoTixClr.WinDetails field;
+            PasswordBankClr.WinDetails field;
             switch (TestCursorPos(new System.Drawing.Point(cursorPos.X, cursorPos.Y), out field)) {
             case CursorPosType.In:
-                if (_context._registration is PrinoTixClr.DlgRegistration) {
+                if (_context._registration is PasswordBankClr.DlgRegistration) {
                     _dragdropWindow.Content = _cursorAimed;
                     return;
                 }
@@ -442,7 +439,7 @@ namespace VistaReg {
         }
 
         public bool IsWebRegistration {
-            get { return _context._registration is PrinoTixClr.WebRegistration; }
+            get { return _context._registration is PasswordBankClr.WebRegistration; }
         }
 
         public uint LastTestResult {
@@ -456,11 +453,11 @@ namespace VistaReg {
         }
 
         private void OnTest(object sender, System.Windows.RoutedEventArgs e) {
-            RunTest(ShouldClearFields ? PrinoTixClr.TestResult.FLAG_CLEAR : 0u);
+            RunTest(ShouldClearFields ? PasswordBankClr.TestResult.FLAG_CLEAR : 0u);
         }
 
         private void OnTestNew(object sender, System.Windows.RoutedEventArgs e) {
-            RunTest(PrinoTixClr.TestResult.FLAG_NEWWIN | (ShouldClearFields ? PrinoTixClr.TestResult.FLAG_CLEAR : 0u));
+            RunTest(PasswordBankClr.TestResult.FLAG_NEWWIN | (ShouldClearFields ? PasswordBankClr.TestResult.FLAG_CLEAR : 0u));
         }
 
         private void OnBack(object sender, System.Windows.RoutedEventArgs e) {
@@ -501,7 +498,7 @@ namespace VistaReg {
             try {
                 System.Collections.ArrayList wnd = _context._pbclr.GetWindowForRegistration(_context._registration.mGuid);
                 LastTestResult = _context._pbclr.TestRegistration(wnd, _context._registration, flags);
-                if (LastTestResult == PrinoTixClr.TestResult.WINDOW_NOT_FOUND || LastTestResult == PrinoTixClr.TestResult.CONTAINER_NOT_FOUND) {
+                if (LastTestResult == PasswordBankClr.TestResult.WINDOW_NOT_FOUND || LastTestResult == PasswordBankClr.TestResult.CONTAINER_NOT_FOUND) {
                     IsRegistrationTestFailed = true;
                 } else {
                     IsRegistrationTestDone = true;
