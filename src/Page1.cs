@@ -140,8 +140,8 @@ namespace VistaReg {
 			{
 				// Taken from the first token only once and cached in a static. Later token changes
 				// don't update it.
-				if (_otpIcon == null && (_context.OtpTokens).Count > 0)
-					_otpIcon = (_context.OtpTokens)[0].Icon;
+				if (_otpIcon == null && _context.OtpTokens.Count > 0)
+					_otpIcon = _context.OtpTokens[0].Icon;
 				return _otpIcon;
 			}
 		}

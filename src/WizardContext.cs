@@ -260,7 +260,7 @@ namespace VistaReg
 			{
 				// y is compared with x, reversing the order, so later DateAndTime values sort
 				// first.
-				return ((DateTime)((QlClr.GenPwd.GeneratedPassword)y).DateAndTime).CompareTo((DateTime)((QlClr.GenPwd.GeneratedPassword)x).DateAndTime);
+				return ((QlClr.GenPwd.GeneratedPassword)y).DateAndTime.CompareTo(((QlClr.GenPwd.GeneratedPassword)x).DateAndTime);
 			}
 		}
 		bool AutoDetectOtp()
@@ -270,7 +270,7 @@ namespace VistaReg
 			if (!QlClr.Otp.Module.IsSomeAvailable() || this._ds.IdentifiedUser.OtpTokens.Count == 0)
 				return false;
 			// Only registrations already carrying IS_OTP are searched for OTP fields.
-			if (((uint)_registration.mFlags & (uint)RegFlags.IS_OTP) != 0)
+			if ((_registration.mFlags & RegFlags.IS_OTP) != 0)
 			{
 				ArrayList passf = this._pbclr.GetOtpPassfieldNames();
 				ArrayList userf = this._pbclr.GetOtpUserfieldNames();
