@@ -30,7 +30,7 @@ namespace VistaReg {
         }
     }
     
-    public partial class Page4 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+    public partial class Page4 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged {
         
         WizardContext _context;
         System.Windows.Controls.Image _cursor;
@@ -377,7 +377,7 @@ namespace VistaReg {
         }
     }
     
-    public partial class Page5 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+    public partial class Page5 : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged {
         
         WizardContext _context;
         bool _testInProgress;
