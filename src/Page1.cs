@@ -44,8 +44,7 @@ namespace VistaReg {
            // leaves it false.
            if (!_context.IsSmartFeatureDetected && !IsLotusFieldDetected && InfraTools.GetPolicy<int>("RememberPbwizStatus", 1) == 1)
            {
-               RegistryKey RegKey = Registry.CurrentUser;
-               RegistryKey SettingKey = RegKey.OpenSubKey("Software\\Protector Suite QL\\1.0\\settings");
+               RegistryKey SettingKey = Registry.CurrentUser.OpenSubKey("Software\\Protector Suite QL\\1.0\\settings");
                object Status = SettingKey != null ? SettingKey.GetValue("PbwizStatus", 0) : null;
                if (SettingKey != null)
                    SettingKey.Close();

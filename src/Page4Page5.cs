@@ -87,14 +87,13 @@ namespace VistaReg {
                 return _context._registration.mAutoSubmit != PasswordBankClr.AutoSubmitType.None;
             }
             set {
-                PasswordBankClr.Registration registration = _context._registration;
                 PasswordBankClr.AutoSubmitType submitType;
                 if (!value) {
                     submitType = PasswordBankClr.AutoSubmitType.None;
                 } else {
                     submitType = radioSelect.IsChecked == true ? PasswordBankClr.AutoSubmitType.Manual : PasswordBankClr.AutoSubmitType.Automatic;
                 }
-                registration.mAutoSubmit = submitType;
+                _context._registration.mAutoSubmit = submitType;
                 OnPropertyChanged("IsAutoSubmit");
             }
         }
@@ -220,10 +219,9 @@ namespace VistaReg {
             DragSource.QueryContinueDrag += queryHandler;
             IsDragging = true;
             CreateDragDropWindow(DragSource);
-            System.Windows.DataObject data = new System.Windows.DataObject();
             _dragdropWindow.Show();
             System.Windows.Application.Current.MainWindow.Visibility = System.Windows.Visibility.Hidden;
-            System.Windows.DragDrop.DoDragDrop(DragSource, data, System.Windows.DragDropEffects.None);
+            System.Windows.DragDrop.DoDragDrop(DragSource, new System.Windows.DataObject(), System.Windows.DragDropEffects.None);
             bool selected = false;
             Win32.POINT cursorPos;
             if (Win32.GetCursorPos(out cursorPos)) {

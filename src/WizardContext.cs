@@ -292,9 +292,8 @@ namespace VistaReg
 					}
 					if (DetectedOtpField != null)
 					{
-						List<QlClr.Otp.Token> tokens = this._ds.IdentifiedUser.OtpTokens;
 						// All of the user's tokens are listed, not only matching ones.
-						this.OtpTokens = CreateOtpList(tokens);
+						this.OtpTokens = CreateOtpList(this._ds.IdentifiedUser.OtpTokens);
 						return true;
 					}
 				}
@@ -444,10 +443,9 @@ namespace VistaReg
 				this._ds.OnAutoExportUser(null, null);
 
 			// store the value of _page1.IsFinishEnabled
-			Microsoft.Win32.RegistryKey root = Microsoft.Win32.Registry.CurrentUser;
 			// Page1's IsFinishEnabled is saved as DWORD 1 or 0 under the current user's settings
 			// key, which is created where it is missing and opened writable.
-			Microsoft.Win32.RegistryKey settings = root.CreateSubKey(@"Software\Protector Suite QL\1.0\settings");
+			Microsoft.Win32.RegistryKey settings = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Protector Suite QL\1.0\settings");
 			settings.SetValue(
 				"PbwizStatus",
 				_page1.IsFinishEnabled ? 1 : 0,
