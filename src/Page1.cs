@@ -285,7 +285,7 @@ namespace VistaReg {
             if (_context._page3 != null)
             {
                 // The field list is shown only once Page3 exists. Page3 pushes later changes
-                // through SetSumary.
+                // through SetSummary.
                 lvFields.ItemsSource = _context._page3._summary;
             }
 
@@ -307,7 +307,7 @@ namespace VistaReg {
         /// Called by Page3 whenever its field summary is rebuilt, so this list shows the current
         /// instance.
         /// </summary>
-        public void SetSumary(SummaryData summary)
+        public void SetSummary(SummaryData summary)
         {
             lvFields.ItemsSource = summary;
         }

@@ -30,7 +30,7 @@ namespace VistaReg {
             // must already exist.
             pbRegFields.Registration = _context._registration;
             _summary = pbRegFields.Summary;
-            _context._page1.SetSumary(_summary);
+            _context._page1.SetSummary(_summary);
         }
 
         private void OnBack(object sender, RoutedEventArgs e)
@@ -62,7 +62,7 @@ namespace VistaReg {
             // The control may replace its summary object, so Page1 is handed the new instance
             // instead of keeping a stale one.
             _summary = pbRegFields.Summary;
-            _context._page1.SetSumary(_summary);
+            _context._page1.SetSummary(_summary);
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
