@@ -16,9 +16,7 @@ namespace VistaReg {
     {
         private WizardContext _context;
         private int _spgSelected;
-        private int _oldSpgSelected;
         private int _otpSelected;
-        private int _oldOtpSelected;
         private string _filledPassword;
         private string _filledValueInOtpField;
         private string _filledValueInOtpUserIdField;
@@ -117,7 +115,6 @@ namespace VistaReg {
             // but leaves the field text unchanged.
             set
             {
-                _oldSpgSelected = _spgSelected;
                 _spgSelected = value;
                 OnPropertyChanged("SpgSelected");
                 if (_spgSelected >= 0 && SpgPasswords.Count > _spgSelected)
@@ -219,7 +216,6 @@ namespace VistaReg {
             // it. Both detected fields are then rewritten for the new token.
             set
             {
-                _oldOtpSelected = _otpSelected;
                 _otpSelected = value;
                 OnPropertyChanged("OtpSelected");
                 OnPropertyChanged("OtpUserId");
