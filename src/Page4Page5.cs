@@ -42,7 +42,7 @@ namespace VistaReg {
         private string _selectedButtonId;
         private uint _selectedX;
         private uint _selectedY;
-        int _timer;
+        int _lastRefreshTime;
         string _containerId;
         System.Collections.ArrayList _wnd;
         System.Drawing.Rectangle _formBorder;
@@ -210,7 +210,7 @@ namespace VistaReg {
                 _containerId = string.Empty;
             }
             _wnd = _context._pbclr.GetWindowForRegistration(_context._registration.mGuid);
-            _timer = 0;
+            _lastRefreshTime = 0;
             _bw = new System.ComponentModel.BackgroundWorker();
             _bw.DoWork += new System.ComponentModel.DoWorkEventHandler(RefreshDetailsWorker);
             System.Windows.GiveFeedbackEventHandler feedbackHandler = new System.Windows.GiveFeedbackEventHandler(DragSource_GiveFeedback);
@@ -248,7 +248,7 @@ namespace VistaReg {
         }
 
         private CursorPosType TestCursorPos(System.Drawing.Point p, out PasswordBankClr.WinDetails field) {
-            if (System.Environment.TickCount - _timer > 500 && !_bw.IsBusy) {
+            if (System.Environment.TickCount - _lastRefreshTime > 500 && !_bw.IsBusy) {
                 _bw.RunWorkerAsync();
             }
             if (!_formBorder.Contains(p)) {
@@ -283,7 +283,7 @@ namespace VistaReg {
                     }
                 }
             }
-            _timer = System.Environment.TickCount;
+            _lastRefreshTime = System.Environment.TickCount;
         }
 
         public System.Windows.FrameworkElement DragScope {
