@@ -211,9 +211,9 @@ namespace VistaReg
 		/// </summary>
 		bool AutoDetectSpg()
 		{
-			ArrayList passwords = new System.Collections.ArrayList();
+			ArrayList passwords = new ArrayList();
 			this.SpgPasswords = CreateSpgList(passwords);
-			ArrayList spgFields = new System.Collections.ArrayList();
+			ArrayList spgFields = new ArrayList();
 			foreach (RegistrationField field in _registration.mFields)
 			{
 				if (field.mFieldType == FieldType.FIELD_TYPE_ASPW)
@@ -223,7 +223,7 @@ namespace VistaReg
 				return false;
 
 			WebRegistration webReg = _registration as WebRegistration;
-			ArrayList secondary = new System.Collections.ArrayList();
+			ArrayList secondary = new ArrayList();
 			// For web logins, sites match on their last two domain labels. For dialogs, only
 			// passwords with an empty site match. Everything else is secondary.
 			foreach (QlClr.GenPwd.GeneratedPassword gp in this._ds.IdentifiedUser.GeneratedPasswords)
